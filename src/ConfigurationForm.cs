@@ -44,7 +44,7 @@ namespace PelriTix.PositionSense
             _strings = strings != null ? strings : Strings.Default;
             _detectionMode = mode;
             // Modes other than Dot and Line leave the instruction strings empty.
-            if (_detectionMode == TrackerMode.Dot)
+            if (_detectionMode == TrackerMode.Dots)
             {
                 _noProfileString = _strings[StringId.CF_Instruction_NoProfile];
                 _needClickString = _strings[StringId.CF_Instruction_NeedClick];
@@ -294,7 +294,7 @@ namespace PelriTix.PositionSense
             {
                 detectionsLabel.Text = _strings[StringId.CF_NoDetections];
             }
-            else if (_detectionMode == TrackerMode.Dot)
+            else if (_detectionMode == TrackerMode.Dots)
             {
                 StringBuilder detectionText = new StringBuilder();
                 for (int i = 0; i < _tracker.ReportDetections.Length; i++)
@@ -643,10 +643,10 @@ namespace PelriTix.PositionSense
                         Color profileColor = Color.FromArgb(
                             (red >> 7) / count,
                             (green >> 2) / count,
-                            blue / count);
+                            (blue << 3) / count);
                         Pen pen = new Pen(profileColor, 2.0F);
                         Brush brush = new SolidBrush(profileColor);
-                        if (_detectionMode == TrackerMode.Dot)
+                        if (_detectionMode == TrackerMode.Dots)
                         {
                             // max size measurement
                             _DrawMeasure(profileGraphics, 175, 0, 68, 9, 5);

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Drawing;
-using PelriTix.PositionSense.DirectShow.Win32;
+using static PelriTix.PositionSense.DirectShow.Win32;
 
 namespace PelriTix.PositionSense
 {

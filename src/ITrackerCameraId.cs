@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using PelriTix.PositionSense.DirectShow;
-using PelriTix.PositionSense.DirectShow.Win32;
+using static PelriTix.PositionSense.DirectShow.Win32;
 
 namespace PelriTix.PositionSense
 {

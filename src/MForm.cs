@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 
-using PelriTix.PositionSense.DirectShow.Win32;
+using static PelriTix.PositionSense.DirectShow.Win32;
 
 namespace PelriTix.PositionSense
 {

@@ -18,5 +18,6 @@ namespace PelriTix.PositionSense
 		ShowProfileBad = 0x04,
 		ShowSecretLife = 0x08,
 		ShowProfilingTargets = 0x10,
+		ShowLatency = 0x20,
 	}
 }

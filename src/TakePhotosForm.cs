@@ -7,7 +7,7 @@ using PelriTix.PositionSense.DirectShow;
 using System.Collections.Generic;
 using System.Windows.Forms.Design;
 using System.IO;
-using PelriTix.PositionSense.DirectShow.Win32;
+using static PelriTix.PositionSense.DirectShow.Win32;
 using System.Reflection;
 using PelriTix.PositionSense.Properties;
 

@@ -142,4 +142,50 @@ namespace PelriTix.PositionSense.DirectShow
 	{
 		ProfileChanged = 0x1,
 	}
+
+	public enum PIN_DIRECTION
+	{
+		INPUT,
+		OUTPUT,
+	}
+
+	[Flags]
+	public enum VideoControlFlags
+	{
+		None = 0x0,
+		FlipHorizontal = 0x0001,
+		FlipVertical = 0x0002,
+		ExternalTriggerEnable = 0x0004,
+		Trigger = 0x0008,
+	}
+
+	public enum VideoProcAmpProperty
+	{
+		Brightness = 0,
+		Contrast,
+		Hue,
+		Saturation,
+		Sharpness,
+		Gamma,
+		ColorEnable,
+		WhiteBalance,
+		BacklightCompensation,
+		Gain,
+	}
+
+	[Flags]
+	public enum VideoProcAmpFlags
+	{
+		None = 0x0,
+		Auto = 0x0001,
+		Manual = 0x0002,
+	}
+
+	/// <summary>
+	/// Event codes read from IMediaEvent.
+	/// </summary>
+	public enum DsEvCode
+	{
+		Complete = 0x01,
+	}
 }
