@@ -632,7 +632,8 @@ namespace PelriTix.PositionSense
                             // Each short packs three 5-bit fields: red at bits 10-14, green at
                             // bits 5-9 and blue at bits 0-4. Summing the masked values first and
                             // shifting afterwards puts the top of each red and green field at bit
-                            // 7, e.g. red 31 gives 0x7C00 >> 7 = 248. Blue is averaged unshifted.
+                            // 7, e.g. red 31 gives 0x7C00 >> 7 = 248. Blue is shifted left by 3 to
+                            // the same 0..248 range.
                             red += (color & 0x7c00);
                             green += (color & 0x3E0);
                             blue += (color & 0x1f);
