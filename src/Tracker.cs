@@ -334,35 +334,35 @@ namespace PelriTix.PositionSense
                                 }
                             }
                         }
-                        Marshal.ReleaseComObject(nameBag);
+                        DsHelp.ReleaseComObject(nameBag);
                         nameBag = null;
                     }
-                    Marshal.ReleaseComObject(tempObj);
+                    DsHelp.ReleaseComObject(tempObj);
                     tempObj = null;
                 }
             }
             finally
             {
                 if (sysDevEnum != null)
-                    Marshal.ReleaseComObject(sysDevEnum);
+                    DsHelp.ReleaseComObject(sysDevEnum);
                 if (devEnum != null)
-                    Marshal.ReleaseComObject(devEnum);
+                    DsHelp.ReleaseComObject(devEnum);
                 if (devMoniker[0] != null)
-                    Marshal.ReleaseComObject(devMoniker[0]);
+                    DsHelp.ReleaseComObject(devMoniker[0]);
                 if (tempObj != null)
-                    Marshal.ReleaseComObject(tempObj);
+                    DsHelp.ReleaseComObject(tempObj);
                 if (nameBag != null)
-                    Marshal.ReleaseComObject(nameBag);
+                    DsHelp.ReleaseComObject(nameBag);
                 if (streamConfig != null)
-                    Marshal.ReleaseComObject(streamConfig);
+                    DsHelp.ReleaseComObject(streamConfig);
                 if (vscc != IntPtr.Zero)
                     Marshal.FreeHGlobal(vscc);
                 if (mt != null)
                     DsHelp.FreeAM_MEDIA_TYPE(mt);
                 if (captureFilter != null)
-                    Marshal.ReleaseComObject(captureFilter);
+                    DsHelp.ReleaseComObject(captureFilter);
                 if (outputPin != null)
-                    Marshal.ReleaseComObject(outputPin);
+                    DsHelp.ReleaseComObject(outputPin);
             }
 
             
@@ -424,7 +424,7 @@ namespace PelriTix.PositionSense
                         // clean up any non-empty pins
                         if (pinTmp[0] != null)
                         {
-                            Marshal.ReleaseComObject(pinTmp[0]);
+                            DsHelp.ReleaseComObject(pinTmp[0]);
                             pinTmp[0] = null;
                         }
                     }
@@ -434,7 +434,7 @@ namespace PelriTix.PositionSense
             {
                 if (pin != null)
                 {
-                    Marshal.ReleaseComObject(pin);
+                    DsHelp.ReleaseComObject(pin);
                     pin = null;
                 }
             }
@@ -442,12 +442,12 @@ namespace PelriTix.PositionSense
             {
                 if (pinEnum != null)
                 {
-                    Marshal.ReleaseComObject(pinEnum);
+                    DsHelp.ReleaseComObject(pinEnum);
                     pinEnum = null;
                 }
                 if (pinTmp[0] != null)
                 {
-                    Marshal.ReleaseComObject(pinTmp[0]);
+                    DsHelp.ReleaseComObject(pinTmp[0]);
                     pinTmp[0] = null;
                 }
                 if (pCatGuidBackup != IntPtr.Zero)
@@ -484,9 +484,9 @@ namespace PelriTix.PositionSense
             finally
             {
                 if (bindCtx != null)
-                    Marshal.ReleaseComObject(bindCtx);
+                    DsHelp.ReleaseComObject(bindCtx);
                 if (captureMoniker != null)
-                    Marshal.ReleaseComObject(captureMoniker);
+                    DsHelp.ReleaseComObject(captureMoniker);
             }
 
             return filter;
@@ -587,9 +587,9 @@ namespace PelriTix.PositionSense
             finally
             {
                 if (tempObj != null)
-                    Marshal.ReleaseComObject(tempObj);
+                    DsHelp.ReleaseComObject(tempObj);
                 if (asc != null)
-                    Marshal.ReleaseComObject(asc);
+                    DsHelp.ReleaseComObject(asc);
                 if (vscc != IntPtr.Zero)
                     Marshal.FreeHGlobal(vscc);
                 if (ms != null)
@@ -797,7 +797,7 @@ namespace PelriTix.PositionSense
                 vidWin.put_Owner(IntPtr.Zero);
                 vidWin.put_MessageDrain(IntPtr.Zero);
 
-                Marshal.ReleaseComObject(tempFilterGraph);
+                DsHelp.ReleaseComObject(tempFilterGraph);
             }
 
             // shut down capture stuff
@@ -806,7 +806,7 @@ namespace PelriTix.PositionSense
                 // Settings are saved while the capture filter is still alive, before it is
                 // released below.
                 _SaveCaptureSettings();
-                Marshal.ReleaseComObject(_captureGraph);
+                DsHelp.ReleaseComObject(_captureGraph);
                 _captureGraph = null;
             }
             if (_trackingFilter != null)
@@ -814,12 +814,12 @@ namespace PelriTix.PositionSense
                 // The report sink is detached before release so the filter no longer calls back
                 // into the events form.
                 _trackingFilter.SetFrameReportSink(null);
-                Marshal.ReleaseComObject(_trackingFilter);
+                DsHelp.ReleaseComObject(_trackingFilter);
                 _trackingFilter = null;
             }
             if (_captureFilter != null)
             {
-                Marshal.ReleaseComObject(_captureFilter);
+                DsHelp.ReleaseComObject(_captureFilter);
                 _captureFilter = null;
             }
             
@@ -899,9 +899,9 @@ namespace PelriTix.PositionSense
             finally
             {
                 if (sinkFilter != null)
-                    Marshal.ReleaseComObject(sinkFilter);
+                    DsHelp.ReleaseComObject(sinkFilter);
                 if (fileSink != null)
-                    Marshal.ReleaseComObject(fileSink);
+                    DsHelp.ReleaseComObject(fileSink);
             }
         }
         #endregion
@@ -1027,7 +1027,7 @@ namespace PelriTix.PositionSense
             {
                 if (inputFilter != null)
                 {
-                    Marshal.ReleaseComObject(inputFilter);
+                    DsHelp.ReleaseComObject(inputFilter);
                 }
             }
         }
@@ -1162,23 +1162,23 @@ namespace PelriTix.PositionSense
             {
                 if (inputFilter != null)
                 {
-                    Marshal.ReleaseComObject(inputFilter);
+                    DsHelp.ReleaseComObject(inputFilter);
                 }
                 if (resizeFilter != null)
                 {
-                    Marshal.ReleaseComObject(resizeFilter);
+                    DsHelp.ReleaseComObject(resizeFilter);
                 }
                 if (compressionFilter != null)
                 {
-                    Marshal.ReleaseComObject(compressionFilter);
+                    DsHelp.ReleaseComObject(compressionFilter);
                 }
                 if (sinkFilter != null)
                 {
-                    Marshal.ReleaseComObject(sinkFilter);
+                    DsHelp.ReleaseComObject(sinkFilter);
                 }
                 if (fileSinkFilter != null)
                 {
-                    Marshal.ReleaseComObject(fileSinkFilter);
+                    DsHelp.ReleaseComObject(fileSinkFilter);
                 }
             }
         }
