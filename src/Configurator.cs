@@ -39,6 +39,42 @@ namespace PelriTix.PositionSense
 	}
 
 	/// <summary>
+	/// COM-visible implementation of IConfigurator for dot tracking; LineConfigurator is its
+	/// headband counterpart.
+	/// </summary>
+	[System.Runtime.InteropServices.Guid( "AAE39A12-9009-4c81-8CAB-77688C2EF64E" )]
+	[System.Runtime.InteropServices.ComVisible( true )]
+	[System.Runtime.InteropServices.ClassInterface( System.Runtime.InteropServices.ClassInterfaceType.None )]
+	public class Configurator : IConfigurator
+	{
+		public string StringsFilename { get; set; }
+		public string Configuration { get; set; }
+
+		public bool Show( IntPtr ownerWindow )
+		{
+			return Show( ownerWindow, null );
+		}
+
+		/// <summary>
+		/// Configuration is replaced only when the dialog returns OK.
+		/// </summary>
+		public bool Show( IntPtr ownerWindow, string extraTitle )
+		{
+			ConfigurationForm form = new ConfigurationForm(
+				TrackerMode.Dots,
+				Strings.Load( StringsFilename ),
+				extraTitle );
+			form.Configuration = Configuration;
+			if ( DialogResult.OK != form.ShowDialog( new Win32Window( ownerWindow ) ) )
+			{
+				return false;
+			}
+			Configuration = form.Configuration;
+			return true;
+		}
+	}
+
+	/// <summary>
 	/// The modes that the tracker can operate under.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible( true )]
