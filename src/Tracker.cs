@@ -937,13 +937,15 @@ namespace PelriTix.PositionSense
                 {
                     _grabberFilter.GetCurrentBuffer(ref cbuffer, pinPixels.AddrOfPinnedObject());
 
-                    // A negative stride starting at the last row reads the bottom-up buffer as a
-                    // top-down bitmap.
-                    Bitmap bmp = new Bitmap(rowwidth, height,
-                        -stride, PixelFormat.Format24bppRgb,
-                        new IntPtr(pinPixels.AddrOfPinnedObject().ToInt64() + ((height - 1) * stride)));
+                    // The bottom-up rows are copied into a top-down bitmap, last row first; GDI+
+                    // under Mono cannot wrap 24-bit pixel memory in a bitmap.
+                    Bitmap bmp = new Bitmap(rowwidth, height, PixelFormat.Format24bppRgb);
                     try
                     {
+                        BitmapData data = bmp.LockBits(new Rectangle(0, 0, rowwidth, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                        for (int row = 0; row < height; row++)
+                            Marshal.Copy(pixels, (height - 1 - row) * stride, new IntPtr(data.Scan0.ToInt64() + row * data.Stride), rowwidth * 3);
+                        bmp.UnlockBits(data);
                         bmp.Save(filename, ImageFormat.Jpeg);
                     }
                     finally
