@@ -42,7 +42,10 @@ namespace PelriTix.PositionSense.Tests
                     {
                         failure = ExceptionDispatchInfo.Capture(ex);
                         foreach (Form open in Dialogs().Reverse())
+                        {
+                            open.Enabled = true;
                             open.Close();
+                        }
                     }
                 };
                 timer.Start();
@@ -66,6 +69,41 @@ namespace PelriTix.PositionSense.Tests
             Form found = null;
             await Until(() => (found = Dialogs().LastOrDefault(f => f.Name == name)) != null, "dialog " + name);
             return found;
+        }
+
+        /// <summary>
+        /// Answers the message box with that caption by its button.
+        /// </summary>
+        public static async Task Answer(string caption, string button)
+        {
+            Form box = null;
+            await Until(() => (box = Dialogs().LastOrDefault(f => f.Text == caption)) != null, "message box " + caption);
+            box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+        }
+
+        /// <summary>
+        /// The exception that the dialog raised on its thread while show ran; the dialog is then
+        /// closed.
+        /// </summary>
+        public static Exception Raised(Func<bool> show)
+        {
+            Exception raised = null;
+            ThreadExceptionEventHandler handler = (s, e) => raised = e.Exception;
+            Application.ThreadException += handler;
+            try
+            {
+                Run(show, async dialog =>
+                {
+                    await Until(() => raised != null, "an exception");
+                    dialog.Enabled = true;
+                    dialog.Close();
+                });
+            }
+            finally
+            {
+                Application.ThreadException -= handler;
+            }
+            return raised;
         }
 
         public static async Task Until(Func<bool> condition, string what, int seconds = 30)
