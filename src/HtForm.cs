@@ -43,7 +43,6 @@ namespace PelriTix.PositionSense
             // cancelButton
             // 
             this.cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.cancelButton.Location = new System.Drawing.Point(553, 497);
             this.cancelButton.Name = "cancelButton";
             this.cancelButton.Size = new System.Drawing.Size(75, 23);
@@ -124,6 +123,8 @@ namespace PelriTix.PositionSense
             _strings = strings ?? Strings.Default;
 
             this.InitializeComponent();
+            // cancelButton_Click decides whether the dialog closes (CancelButton sets Cancel).
+            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.None;
             this.Text = _strings[StringId.HT_Title];
             this.statusLabel.Text = _strings[StringId.HT_Status_StartingCamera];
             this.cancelButton.Text = _strings[StringId.Close];

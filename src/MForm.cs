@@ -186,6 +186,9 @@ namespace PelriTix.PositionSense
             _strings = strings ?? Strings.Default;
 
             this.InitializeComponent();
+            // Under Mono a button's DialogResult closes a modal form before its Click handler can
+            // take the answer back, so cancelButton_Click decides (CancelButton sets Cancel).
+            this.cancelButton.DialogResult = DialogResult.None;
             this.Text = _strings[StringId.M_Title];
             this.statusLabel.Text = _strings[StringId.M_Status_StartingPreview];
             this.cancelButton.Text = _strings[StringId.Cancel];
@@ -444,8 +447,7 @@ namespace PelriTix.PositionSense
                     _strings[StringId.M_CancelMessage], _strings[StringId.M_CancelMessageTitle],
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2))
                 {
-                    // Resets the DialogResult that cancelButton sets on click, so the form stays
-                    // open when the user declines.
+                    // No DialogResult, so the form stays open when the user declines.
                     DialogResult = DialogResult.None;
                     return;
                 }

@@ -52,6 +52,9 @@ namespace PelriTix.PositionSense
             // Required for Windows Form Designer support
             //
             InitializeComponent();
+            // Under Mono a button's DialogResult closes a modal form before its Click handler can
+            // take the answer back, so cancelButton_Click decides (CancelButton sets Cancel).
+            cancelButton.DialogResult = DialogResult.None;
 
             this.Text = _strings[StringId.TP_Title];
 
@@ -329,11 +332,11 @@ namespace PelriTix.PositionSense
             if (close)
             {
                 _SuspendTracker();
+                DialogResult = DialogResult.Cancel;
             }
             else
             {
-                // None keeps the dialog open even though the Cancel button carries
-                // DialogResult.Cancel.
+                // None keeps the dialog open.
                 DialogResult = DialogResult.None;
             }
         }
