@@ -76,9 +76,10 @@ namespace PelriTix.PositionSense.Tests
         /// </summary>
         public static async Task Answer(string caption, string button)
         {
-            Form box = null;
-            await Until(() => (box = Dialogs().LastOrDefault(f => f.Text == caption)) != null, "message box " + caption);
-            box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            Button answer = null;
+            await Until(() => (answer = Dialogs().Where(f => f.Text == caption).SelectMany(f => f.Controls.OfType<Button>())
+                .FirstOrDefault(b => b.Text.Replace("&", "") == button)) != null, "message box " + caption);
+            answer.PerformClick();
         }
 
         /// <summary>
