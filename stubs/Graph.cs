@@ -611,7 +611,8 @@ namespace PelriTix.PositionSense.DirectShow
 			{
 				_graph = graph;
 				BackColor = Color.Black;
-				SetStyle( ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint, true );
+				// No OptimizedDoubleBuffer: under Mono it turns an unscaled frame black.
+				SetStyle( ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true );
 			}
 
 			public void Show( Bitmap image )
