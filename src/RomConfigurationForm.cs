@@ -328,7 +328,7 @@ namespace PelriTix.PositionSense
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = this.cancelButton;
-            this.ClientSize = new System.Drawing.Size(424, 221);
+            this.ClientSize = new System.Drawing.Size(424, 240);
             this.ControlBox = false;
             this.Controls.Add(this.rearGroupBox);
             this.Controls.Add(this.sideGroupBox);
