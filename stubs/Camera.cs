@@ -134,7 +134,6 @@ namespace PelriTix.PositionSense.DirectShow
 		};
 
 		private readonly string[] _files;
-		private readonly Dictionary<long, Frame> _decoded = new Dictionary<long, Frame>();
 
 		public Size FrameSize = new Size( 640, 480 );
 
@@ -171,17 +170,8 @@ namespace PelriTix.PositionSense.DirectShow
 				TestScene.Draw( frame, (double)number * Interval / TimeSpan.TicksPerSecond );
 				return frame;
 			}
-			long index = ( number - 1 ) % _files.Length;
-			Frame image;
-			if ( !_decoded.TryGetValue( index, out image ) )
-			{
-				using ( Image file = Image.FromFile( _files[ index ] ) )
-					image = Frame.FromImage( file, 0, FrameSize.Width, FrameSize.Height, Interval );
-				_decoded[ index ] = image;
-			}
-			Frame copy = image.Clone();
-			copy.Number = number;
-			return copy;
+			using ( Image file = Image.FromFile( _files[ ( number - 1 ) % _files.Length ] ) )
+				return Frame.FromImage( file, number, FrameSize.Width, FrameSize.Height, Interval );
 		}
 
 		internal static AM_MEDIA_TYPE MediaType( Size size )
