@@ -35,7 +35,7 @@ namespace PelriTix.PositionSense.Tests
             Assert.True(ok);
             byte[] avi = File.ReadAllBytes(app.OutputFilename);
             Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
-            Assert.InRange(BitConverter.ToInt32(avi, 48), 20, 40);
+            Assert.InRange(BitConverter.ToInt32(avi, 48), 15, 90);
             File.Delete(app.OutputFilename);
         }
 

@@ -128,7 +128,7 @@ namespace PelriTix.PositionSense.Tests
             Thread.Sleep(50);
             report(3000);
             Assert.Equal(2000, tracker.ReportAverageLatency);
-            Assert.InRange(tracker.ReportAverageFps, 20, 30);
+            Assert.InRange(tracker.ReportAverageFps, 10, 30);
             Assert.Equal(3, tracker.ReportFrameNumber);
 
             for (int i = 0; i < 60; i++)

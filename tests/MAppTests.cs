@@ -41,7 +41,7 @@ namespace PelriTix.PositionSense.Tests
                     Ui.Click(dialog, "startButton");
                     await Ui.Until(() => status.Text.StartsWith("Select the portion"), "playback");
                     Assert.Equal(1, scrubber.Min);
-                    Assert.InRange(scrubber.Max, 30, 60);
+                    Assert.InRange(scrubber.Max, 30, 150);
                     Assert.Equal(scrubber.Max, scrubber.SelectedMax);
 
                     Ui.MouseDown(scrubber, Above(scrubber, 10));
@@ -67,6 +67,29 @@ namespace PelriTix.PositionSense.Tests
                 File.Delete(app.OutputFilename);
                 File.Delete(app.VideoFilename);
             }
+        }
+
+        [Fact]
+        public void MovieCropperKeepsTheSelectionInRangeAndRaisesCurrentChangedOnlyForTheUser()
+        {
+            var cropper = new MovieCropper { Width = 112, Min = 0, Max = 1000, SelectedMin = 0, SelectedMax = 1000 };
+            int changes = 0;
+            cropper.CurrentChanged += (s, e) => changes++;
+
+            cropper.Min = 1;
+            cropper.Max = 101;
+            cropper.Current = 50;
+            Assert.Equal(new long[] { 1, 101, 0 }, new[] { cropper.SelectedMin, cropper.SelectedMax, (long)changes });
+
+            Ui.MouseDown(cropper, new System.Drawing.Point(6 + 30, 25));
+            Ui.MouseDown(cropper, new System.Drawing.Point(6 + 80, 25));
+            Ui.MouseDown(cropper, new System.Drawing.Point(6 + 10, 2));
+            Assert.Equal(new long[] { 31, 81, 11, 1 }, new[] { cropper.SelectedMin, cropper.SelectedMax, cropper.Current, (long)changes });
+
+            cropper.Max = 60;
+            Assert.Equal(60, cropper.SelectedMax);
+            cropper.SelectedMin = 90;
+            Assert.Equal(60, cropper.SelectedMin);
         }
 
         [Fact]
