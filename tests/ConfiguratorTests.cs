@@ -13,7 +13,7 @@ namespace PelriTix.PositionSense.Tests
         /// Profiles in an open ConfigurationForm as a user does: Begin Profiling, a click on the
         /// target in the preview, Finish Profiling.
         /// </summary>
-        public static async Task Profile(Form dialog, Point target)
+        internal static async Task Profile(Form dialog, Point target)
         {
             Control panel = Ui.Find<Panel>(dialog, "videoPanel");
             await Ui.Until(() => Ui.Video(panel) != null && Ui.Video(panel).Visible, "the preview");
