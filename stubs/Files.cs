@@ -249,21 +249,6 @@ namespace PelriTix.PositionSense.DirectShow
 			get { return _timePerFrame; }
 		}
 
-		public int Width
-		{
-			get { return _width; }
-		}
-
-		public int Height
-		{
-			get { return _height; }
-		}
-
-		public bool IsMjpg
-		{
-			get { return _mjpg; }
-		}
-
 		public override Frame Read( long number )
 		{
 			long[] chunk = _chunks[ (int)Math.Max( 0, Math.Min( number - 1, _chunks.Count - 1 ) ) ];
