@@ -131,7 +131,8 @@ namespace PelriTix.PositionSense.Tests
                 Assert.True(ok);
                 string[] lines = File.ReadAllLines(app.OutputFilename);
                 Assert.Equal(new[] { "Rear,1", "Top,1" }, lines.Select(l => string.Join(",", l.Split(',').Take(2))));
-                Assert.All(lines.SelectMany(l => l.Split(',').Skip(2)), angle => Assert.InRange(int.Parse(angle), -31, -28));
+                // The still band lies at -29.98 degrees, which rounds to -30 (not toward zero to -29).
+                Assert.All(lines.SelectMany(l => l.Split(',').Skip(2)), angle => Assert.Equal("-30", angle));
                 File.Delete(app.OutputFilename);
             }
         }
