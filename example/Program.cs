@@ -1,8 +1,10 @@
 // The example host: creates the named public class of the library, sets its Name=Value
 // properties, calls Show(IntPtr.Zero) and prints the result and the Configuration it gives back.
+// A dialog's error reaches it through Application.ThreadException, written to standard error.
 using System;
 using System.ComponentModel;
 using System.Reflection;
+using System.Windows.Forms;
 
 static class Program
 {
@@ -21,6 +23,7 @@ static class Program
             PropertyInfo property = type.GetProperty(args[i].Substring(0, equals));
             property.SetValue(app, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(args[i].Substring(equals + 1)));
         }
+        Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception.Message);
         object result = type.GetMethod("Show", new[] { typeof(IntPtr) }).Invoke(app, new object[] { IntPtr.Zero });
         Console.WriteLine("Show returned " + result);
         PropertyInfo configuration = type.GetProperty("Configuration");
