@@ -118,8 +118,9 @@ namespace PelriTix.PositionSense
 
                 _frameTimeHistory[_next] = DateTime.Now;
                 // Frames in the window divided by seconds from oldest to newest timestamp,
-                // truncated; 60 frames over 2 s gives 30.
-                latestReport.AverageFps = (int)(_historyCount / (_frameTimeHistory[_next] - _frameTimeHistory[_oldest]).TotalSeconds);
+                // truncated; 60 frames over 2 s gives 30. A single frame spans no time and gives 0.
+                double seconds = (_frameTimeHistory[_next] - _frameTimeHistory[_oldest]).TotalSeconds;
+                latestReport.AverageFps = seconds > 0 ? (int)(_historyCount / seconds) : 0;
 
                 ++_next;
                 if (_next >= HistoryLength)

@@ -123,6 +123,7 @@ namespace PelriTix.PositionSense.Tests
             };
 
             report(1000);
+            Assert.Equal(0, tracker.ReportAverageFps);
             Thread.Sleep(50);
             report(2000);
             Thread.Sleep(50);
