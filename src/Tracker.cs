@@ -546,11 +546,13 @@ namespace PelriTix.PositionSense
                                         // The orientation sign restores the top-down or bottom-up
                                         // layout recorded when the camera was listed.
                                         vih.bmiHeader.biHeight = desiredSize.Height * cameraId.Orientation;
-                                        // update the media type's sample size
-                                        int biSizeImage = desiredSize.Width * desiredSize.Height;
-                                        int remainder = biSizeImage % 4;
+                                        // update the media type's sample size: 3 bytes a
+                                        // pixel, each row padded to a multiple of 4 bytes
+                                        int stride = desiredSize.Width * 3;
+                                        int remainder = stride % 4;
                                         if (remainder > 0)
-                                            biSizeImage += 4 - remainder;
+                                            stride += 4 - remainder;
+                                        int biSizeImage = stride * desiredSize.Height;
                                         vih.bmiHeader.biSizeImage = biSizeImage;
                                         ms.lSampleSize = biSizeImage;
 

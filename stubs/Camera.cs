@@ -288,7 +288,8 @@ namespace PelriTix.PositionSense.DirectShow
 		#endregion
 
 		/// <summary>
-		/// Both pins offer the filter's formats; setting one sets the filter's frame size.
+		/// Both pins offer the filter's formats; setting one sets the filter's frame size. A format
+		/// whose image size is not that of its RGB24 rows is refused, as a device refuses it.
 		/// </summary>
 		private class CapturePin : StubPin, IAMStreamConfig
 		{
@@ -305,7 +306,8 @@ namespace PelriTix.PositionSense.DirectShow
 				VIDEOINFOHEADER vih = new VIDEOINFOHEADER();
 				Marshal.PtrToStructure( pmt.pbFormat, vih );
 				Size size = new Size( vih.bmiHeader.biWidth, Math.Abs( vih.bmiHeader.biHeight ) );
-				if ( pmt.subtype != Ids.MEDIASUBTYPE_RGB24 || !Sizes.Contains( size ) )
+				if ( pmt.subtype != Ids.MEDIASUBTYPE_RGB24 || !Sizes.Contains( size )
+					|| vih.bmiHeader.biSizeImage != ( ( size.Width * 3 + 3 ) & ~3 ) * size.Height )
 					return VFW_E_INVALIDMEDIATYPE;
 				_filter.FrameSize = size;
 				return 0;
