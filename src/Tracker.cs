@@ -824,6 +824,14 @@ namespace PelriTix.PositionSense
                 DsHelp.ReleaseComObject(_captureFilter);
                 _captureFilter = null;
             }
+            // Grab has nothing to save once the grabber is gone, and the next capture sizes the
+            // host unrotated unless CaptureForGrab turns it again.
+            if (_grabberFilter != null)
+            {
+                DsHelp.ReleaseComObject(_grabberFilter);
+                _grabberFilter = null;
+            }
+            _rotated = false;
             
             // Clearing the output range and filename stops later reports from appending to the
             // transcription file.

@@ -260,6 +260,13 @@ namespace PelriTix.PositionSense.Tests
                         }
                         File.Delete(file);
                     }
+
+                    string afterClose = Path.Combine(Temp, Guid.NewGuid().ToString("N") + ".jpg");
+                    ((ITracker2)tracker).Grab(afterClose);
+                    Assert.False(File.Exists(afterClose));
+                    Place(tracker, 640, 480);
+                    tracker.Capture(panel.Handle);
+                    Assert.Equal(new Rectangle(0, 0, 640, 480), Ui.Video(panel).Bounds);
                 });
             }
         }
