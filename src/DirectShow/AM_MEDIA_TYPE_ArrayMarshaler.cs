@@ -46,6 +46,9 @@ namespace PelriTix.PositionSense.DirectShow
 				if (pMediaType != IntPtr.Zero)
 				{
 					amt[x] = (AM_MEDIA_TYPE)Marshal.PtrToStructure(pMediaType, typeof(AM_MEDIA_TYPE));
+					// The callee allocated the structure; its copy keeps the format block, which
+					// FreeAM_MEDIA_TYPE frees later.
+					Marshal.FreeCoTaskMem(pMediaType);
 				}
 				else
 				{

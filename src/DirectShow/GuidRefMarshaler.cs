@@ -25,7 +25,7 @@ namespace PelriTix.PositionSense.DirectShow
 			}
 
 			// Pinning keeps the boxed Guid from moving while native code holds its address; the
-			// handle is freed in CleanUpManagedData.
+			// handle is freed in CleanUpNativeData once the call returns.
 			this._gch = GCHandle.Alloc(((GuidRef)managedObj).Value, GCHandleType.Pinned);
 
 			return (this._gch.AddrOfPinnedObject());
@@ -44,14 +44,14 @@ namespace PelriTix.PositionSense.DirectShow
 
 		public void CleanUpNativeData(IntPtr pNativeData)
 		{
-		}
-
-		public void CleanUpManagedData(object managedObj)
-		{
 			if (this._gch.IsAllocated)
 			{
 				this._gch.Free();
 			}
+		}
+
+		public void CleanUpManagedData(object managedObj)
+		{
 		}
 
 		public static ICustomMarshaler GetInstance(string cookie)
