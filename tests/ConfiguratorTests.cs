@@ -62,10 +62,12 @@ namespace PelriTix.PositionSense.Tests
             {
                 var configurator = new LineConfigurator();
                 string angle = null;
+                Color profileColor = Color.Empty;
 
                 bool ok = Ui.Run(() => configurator.Show(IntPtr.Zero), async dialog =>
                 {
                     await Profile(dialog, new Point(265, 262));
+                    profileColor = ((Bitmap)Ui.Find<PictureBox>(dialog, "profilePicture").Image).GetPixel(90, 35);
                     await Ui.Until(() => Ui.Find<Label>(dialog, "detectionsLabel").Text.Contains("°"), "the angle");
                     angle = Ui.Find<Label>(dialog, "detectionsLabel").Text;
                     Ui.Click(dialog, "okButton");
@@ -73,6 +75,7 @@ namespace PelriTix.PositionSense.Tests
 
                 Assert.True(ok);
                 Assert.InRange(int.Parse(angle.Trim().TrimEnd('°')), -31, -28);
+                Assert.True(profileColor.B > 150 && profileColor.R < 100, "the blue band's profile is drawn " + profileColor);
                 var tracker = new Tracker();
                 tracker.LoadConfiguration(configurator.Configuration);
                 Assert.Equal(TrackerMode.Line, tracker.DetectionMode);
