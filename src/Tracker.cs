@@ -329,13 +329,26 @@ namespace PelriTix.PositionSense
                                                     (int)((10000000 / vscCaps.MinFrameInterval)),
                                                     devicePath));
                                         }
+                                        if (mt != null)
+                                            DsHelp.FreeAM_MEDIA_TYPE(mt);
                                     }
-                                    DsHelp.FreeAM_MEDIA_TYPE(mt);
+                                    Marshal.FreeHGlobal(vscc);
+                                    vscc = IntPtr.Zero;
                                 }
                             }
                         }
                         DsHelp.ReleaseComObject(nameBag);
                         nameBag = null;
+                        // The next device's filter, pin and moniker take these variables.
+                        if (outputPin != null)
+                            DsHelp.ReleaseComObject(outputPin);
+                        if (captureFilter != null)
+                            DsHelp.ReleaseComObject(captureFilter);
+                        DsHelp.ReleaseComObject(devMoniker[0]);
+                        outputPin = null;
+                        streamConfig = null;
+                        captureFilter = null;
+                        devMoniker[0] = null;
                     }
                     DsHelp.ReleaseComObject(tempObj);
                     tempObj = null;
@@ -647,6 +660,7 @@ namespace PelriTix.PositionSense
                 // The format must be set before RenderStream connects the capture pin, or the pins
                 // would connect at the device default.
                 _SetCaptureResolution(out mt);
+                DsHelp.FreeAM_MEDIA_TYPE(mt);
 
 
                 // render the preview path suggested by our capture helper 
@@ -712,6 +726,7 @@ namespace PelriTix.PositionSense
                 // this call will set the capture device's resolution or die trying :)
                 AM_MEDIA_TYPE mt = null;
                 _SetCaptureResolution(out mt);
+                DsHelp.FreeAM_MEDIA_TYPE(mt);
 
                 IRotateFilter rotateFilter = (IRotateFilter)new RotateFilter();
                 rotateFilter.Init(rotationAngle);
