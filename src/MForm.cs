@@ -373,7 +373,7 @@ namespace PelriTix.PositionSense
 
                         long currentFrame;
                         long duration;
-                        _tracker.PreviewFile(_tempfile, Handle, out currentFrame, out duration);
+                        _tracker.PreviewFile(_tempfile, videoPanel.Handle, out currentFrame, out duration);
 
                         scrubber.Min = (int)currentFrame;
                         scrubber.Max = (int)duration;
