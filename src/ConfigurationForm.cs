@@ -676,9 +676,15 @@ namespace PelriTix.PositionSense
                             profileGraphics.DrawRectangle(pen, 20.5F, 0.5F, 142, 68);
                             profileGraphics.FillRectangle(brush, 37.5F, 17.5F, 108, 34);
                         }
+                        pen.Dispose();
+                        brush.Dispose();
                     }
                 }
+                // The image it replaces is disposed, or every redraw would hold one more bitmap.
+                Image previousImage = profilePicture.Image;
                 profilePicture.Image = profileImage;
+                if (previousImage != null)
+                    previousImage.Dispose();
             }
         }
 
