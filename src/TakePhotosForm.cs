@@ -110,25 +110,27 @@ namespace PelriTix.PositionSense
             {
                 // Any failure reading or applying the stored configuration is ignored, so the form
                 // still opens with the first camera.
-                RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Pelritix\\PositionSense");
-                if (key != null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Pelritix\\PositionSense"))
                 {
-                    string config = key.GetValue("TakePhotosConfig") as string;
-                    if (!string.IsNullOrEmpty(config))
+                    if (key != null)
                     {
-                        _tracker.LoadConfiguration(config);
-
-                        // Select the camera in the drop down box
-                        ITrackerCameraId initialCamera = _tracker.CameraId;
-                        if (initialCamera != null)
+                        string config = key.GetValue("TakePhotosConfig") as string;
+                        if (!string.IsNullOrEmpty(config))
                         {
-                            // Matched by moniker and frame size rather than by reference, since
-                            // the list holds freshly enumerated ids. With no match Find returns a
-                            // default pair whose Value is null, and the selection is left alone.
-                            ITrackerCameraId id = cameraList.Find((n) => { return n.Value.Moniker == initialCamera.Moniker && n.Value.FrameSize == initialCamera.FrameSize; }).Value;
-                            if (id != null)
+                            _tracker.LoadConfiguration(config);
+
+                            // Select the camera in the drop down box
+                            ITrackerCameraId initialCamera = _tracker.CameraId;
+                            if (initialCamera != null)
                             {
-                                cameraListBox.SelectedValue = id;
+                                // Matched by moniker and frame size rather than by reference, since
+                                // the list holds freshly enumerated ids. With no match Find returns a
+                                // default pair whose Value is null, and the selection is left alone.
+                                ITrackerCameraId id = cameraList.Find((n) => { return n.Value.Moniker == initialCamera.Moniker && n.Value.FrameSize == initialCamera.FrameSize; }).Value;
+                                if (id != null)
+                                {
+                                    cameraListBox.SelectedValue = id;
+                                }
                             }
                         }
                     }
@@ -251,8 +253,10 @@ namespace PelriTix.PositionSense
             // Save configuration
             try
             {
-                RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Pelritix\\PositionSense");
-                key.SetValue("TakePhotosConfig", _tracker.SaveConfiguration());
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Pelritix\\PositionSense"))
+                {
+                    key.SetValue("TakePhotosConfig", _tracker.SaveConfiguration());
+                }
             }
             catch
             {
