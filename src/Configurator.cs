@@ -60,17 +60,19 @@ namespace PelriTix.PositionSense
 		/// </summary>
 		public bool Show( IntPtr ownerWindow, string extraTitle )
 		{
-			ConfigurationForm form = new ConfigurationForm(
+			using ( ConfigurationForm form = new ConfigurationForm(
 				TrackerMode.Dots,
 				Strings.Load( StringsFilename ),
-				extraTitle );
-			form.Configuration = Configuration;
-			if ( DialogResult.OK != form.ShowDialog( new Win32Window( ownerWindow ) ) )
+				extraTitle ) )
 			{
-				return false;
+				form.Configuration = Configuration;
+				if ( DialogResult.OK != form.ShowDialog( new Win32Window( ownerWindow ) ) )
+				{
+					return false;
+				}
+				Configuration = form.Configuration;
+				return true;
 			}
-			Configuration = form.Configuration;
-			return true;
 		}
 	}
 

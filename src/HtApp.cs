@@ -102,11 +102,13 @@ namespace PelriTix.PositionSense
 
     public bool Show(IntPtr ownerWindow)
     {
-      HtForm dlg = new HtForm(Strings.Load(this.StringsFilename));
-      // The form reads settings from, and writes results through, this same instance.
-      dlg.App = this;
+      using (HtForm dlg = new HtForm(Strings.Load(this.StringsFilename)))
+      {
+        // The form reads settings from, and writes results through, this same instance.
+        dlg.App = this;
 
-      return (DialogResult.OK == dlg.ShowDialog(new Win32Window(ownerWindow)));
+        return (DialogResult.OK == dlg.ShowDialog(new Win32Window(ownerWindow)));
+      }
     }
   }
 }

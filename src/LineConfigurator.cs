@@ -44,18 +44,20 @@ namespace PelriTix.PositionSense
 		{
 			// Stays false unless the dialog returns OK.
 			bool result = false;
-			ConfigurationForm form = new ConfigurationForm( 
+			using ( ConfigurationForm form = new ConfigurationForm( 
 				TrackerMode.Line,
 				Strings.Load( StringsFilename ),
-				extraTitle );
-			// The form starts from the current configuration, so an existing setup can be edited.
-			form.Configuration = Configuration;
-			if ( DialogResult.OK == form.ShowDialog( new Win32Window( ownerWindow ) ) )
+				extraTitle ) )
 			{
-				// Configuration is replaced only on OK; Cancel or closing the window leaves the
-				// previous value unchanged.
-				Configuration = form.Configuration;
-				result = true;
+				// The form starts from the current configuration, so an existing setup can be edited.
+				form.Configuration = Configuration;
+				if ( DialogResult.OK == form.ShowDialog( new Win32Window( ownerWindow ) ) )
+				{
+					// Configuration is replaced only on OK; Cancel or closing the window leaves the
+					// previous value unchanged.
+					Configuration = form.Configuration;
+					result = true;
+				}
 			}
 			return result;
 		}

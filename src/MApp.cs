@@ -31,9 +31,11 @@ namespace PelriTix.PositionSense
         /// </summary>
         public bool Show(IntPtr ownerWindow)
         {
-            var form = new MForm(PelriTix.PositionSense.Strings.Load(StringsFilename));
-            form.App = this;
-            return System.Windows.Forms.DialogResult.OK == form.ShowDialog(new Win32Window(ownerWindow));
+            using (var form = new MForm(PelriTix.PositionSense.Strings.Load(StringsFilename)))
+            {
+                form.App = this;
+                return System.Windows.Forms.DialogResult.OK == form.ShowDialog(new Win32Window(ownerWindow));
+            }
         }
     }
 }

@@ -165,13 +165,15 @@ namespace PelriTix.PositionSense
 		{
 			// The strings file is loaded on every call, so a changed StringsFilename takes effect
 			// on the next Show.
-			RomForm form = new RomForm(
-				Strings.Load( StringsFilename ) );
-			form.App = this;
-			// Only OK counts as success; Cancel, closing the window or any other result returns
-			// false.
-			return System.Windows.Forms.DialogResult.OK == 
-				form.ShowDialog( new Win32Window( ownerWindow ) );
+			using ( RomForm form = new RomForm(
+				Strings.Load( StringsFilename ) ) )
+			{
+				form.App = this;
+				// Only OK counts as success; Cancel, closing the window or any other result returns
+				// false.
+				return System.Windows.Forms.DialogResult.OK == 
+					form.ShowDialog( new Win32Window( ownerWindow ) );
+			}
 		}
 	}
 

@@ -31,15 +31,17 @@ namespace PelriTix.PositionSense
 		{
 			bool doneBtnPressed = false;
 
-			RomConfigurationForm dlg = new RomConfigurationForm(Strings.Load(this.StringsFilename));
-			dlg.Configuration = this.Configuration;
-
-			// Configuration is replaced only when the dialog returns OK, so a cancel leaves the
-			// host's value unchanged.
-			if (DialogResult.OK == dlg.ShowDialog(new Win32Window(ownerWindow)))
+			using (RomConfigurationForm dlg = new RomConfigurationForm(Strings.Load(this.StringsFilename)))
 			{
-				this.Configuration = dlg.Configuration;
-				doneBtnPressed = true;
+				dlg.Configuration = this.Configuration;
+
+				// Configuration is replaced only when the dialog returns OK, so a cancel leaves the
+				// host's value unchanged.
+				if (DialogResult.OK == dlg.ShowDialog(new Win32Window(ownerWindow)))
+				{
+					this.Configuration = dlg.Configuration;
+					doneBtnPressed = true;
+				}
 			}
 			return (doneBtnPressed);
 		}

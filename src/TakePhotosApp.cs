@@ -18,9 +18,11 @@ namespace PelriTix.PositionSense
         /// </summary>
         public bool Show(IntPtr ownerWindow)
         {
-            var form = new TakePhotosForm(Strings.Load(StringsFilename));
-            form.App = this;
-            return System.Windows.Forms.DialogResult.OK == form.ShowDialog(new Win32Window(ownerWindow));
+            using (var form = new TakePhotosForm(Strings.Load(StringsFilename)))
+            {
+                form.App = this;
+                return System.Windows.Forms.DialogResult.OK == form.ShowDialog(new Win32Window(ownerWindow));
+            }
         }
     }
 }
