@@ -160,7 +160,7 @@ namespace PelriTix.PositionSense
         #region private data members
 
         private MApp _app;
-        private MForm.State _state;
+        private State _state;
         private ITracker _tracker = new Tracker();
         private Strings _strings;
 
@@ -225,10 +225,10 @@ namespace PelriTix.PositionSense
             RECT rc = new RECT();
             // The host rectangle is inset from the panel edges. A 640x511 panel gives left 2, top
             // 2, right 636, bottom 507.
-            unchecked { rc.left = (int)2; }
-            unchecked { rc.top = (int)2; }
-            unchecked { rc.right = (int)(videoPanel.Width - 4); }
-            unchecked { rc.bottom = (int)(videoPanel.Height - 4); }
+            rc.left = 2;
+            rc.top = 2;
+            rc.right = videoPanel.Width - 4;
+            rc.bottom = videoPanel.Height - 4;
             _tracker.HostPosition = rc;
 
             try
@@ -304,10 +304,10 @@ namespace PelriTix.PositionSense
             if (_tracker != null)
             {
                 RECT rc = new RECT();
-                unchecked { rc.left = (int)2; }
-                unchecked { rc.top = (int)2; }
-                unchecked { rc.right = (int)(videoPanel.Width - 4); }
-                unchecked { rc.bottom = (int)(videoPanel.Height - 4); }
+                rc.left = 2;
+                rc.top = 2;
+                rc.right = videoPanel.Width - 4;
+                rc.bottom = videoPanel.Height - 4;
                 _tracker.HostPosition = rc;
             }
         }
