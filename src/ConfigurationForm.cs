@@ -97,7 +97,7 @@ namespace PelriTix.PositionSense
         #region event handlers
 
         // Build the camera list and attempt to start from a previous configuration.
-        private void Form1_Load(object sender, EventArgs e)
+        private void ConfigurationForm_Load(object sender, EventArgs e)
         {
             _SuspendTracker();
             _tracker.DetectionMode = _detectionMode;
@@ -191,7 +191,7 @@ namespace PelriTix.PositionSense
             _ResumeTracker();
         }
 
-        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        private void ConfigurationForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             _tracker.Close();
         }
@@ -1107,8 +1107,8 @@ namespace PelriTix.PositionSense
             this.ShowIcon = false;
             this.StartPosition = FormStartPosition.CenterParent;
             this.Text = "PositionSense Configuration";
-            this.Load += new EventHandler(this.Form1_Load);
-            this.FormClosed += new FormClosedEventHandler(this.Form1_FormClosed);
+            this.Load += new EventHandler(this.ConfigurationForm_Load);
+            this.FormClosed += new FormClosedEventHandler(this.ConfigurationForm_FormClosed);
             this.videoPanel.ResumeLayout(false);
             this.splitContainer1.Panel1.ResumeLayout(false);
             this.splitContainer1.Panel2.ResumeLayout(false);

@@ -124,8 +124,8 @@ namespace PelriTix.PositionSense
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "PositionSense M";
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+            this.Load += new System.EventHandler(this.MForm_Load);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MForm_FormClosed);
             this.ResumeLayout(false);
 
         }
@@ -208,7 +208,7 @@ namespace PelriTix.PositionSense
 
         #region event handlers
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void MForm_Load(object sender, EventArgs e)
         {
             // Requires App with a non-empty Configuration, and a tracker that loads it and reports
             // full configuration. Otherwise Load throws.
@@ -270,7 +270,7 @@ namespace PelriTix.PositionSense
         /// The tracker is closed before the temp files are deleted. Delete errors are ignored so
         /// closing never fails.
         /// </summary>
-        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        private void MForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             _tracker.Close();
 

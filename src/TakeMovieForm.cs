@@ -43,7 +43,7 @@ namespace PelriTix.PositionSense
 
         #endregion
 
-        private void Form1_Load(object sender, System.EventArgs e)
+        private void TakeMovieForm_Load(object sender, System.EventArgs e)
         {
             // Held suspended through loading so that the camera list binding doesn't start the
             // preview; PostLoad does the matching resume.
@@ -76,7 +76,7 @@ namespace PelriTix.PositionSense
             _ResumeTracker();
         }
 
-        private void Form1_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
+        private void TakeMovieForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             _tracker.Close();
         }
@@ -309,8 +309,8 @@ namespace PelriTix.PositionSense
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Take Movie";
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+            this.Load += new System.EventHandler(this.TakeMovieForm_Load);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.TakeMovieForm_FormClosed);
             this.videoPanel.ResumeLayout(false);
             this.ResumeLayout(false);
 

@@ -72,7 +72,7 @@ namespace PelriTix.PositionSense
         #endregion
 
 
-        private void Form1_Load(object sender, System.EventArgs e)
+        private void TakePhotosForm_Load(object sender, System.EventArgs e)
         {
             // Held suspended through loading so that camera selections made here don't start the
             // preview; PostLoad does the matching resume.
@@ -155,7 +155,7 @@ namespace PelriTix.PositionSense
             _ResumeTracker();
         }
 
-        private void Form1_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
+        private void TakePhotosForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             _tracker.Close();
         }
@@ -268,7 +268,7 @@ namespace PelriTix.PositionSense
         /// Deleting and recreating the file empty checks the folder is writable before Grab,
         /// failing with an IOException that names the file.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void TakePictureButton_Click(object sender, EventArgs e)
         {
             // Create the filename.
             string filename = Path.Combine(App.OutputFolderName, string.Format("img{0}.jpg", _photosTaken + 1));
@@ -495,7 +495,7 @@ namespace PelriTix.PositionSense
             this.TakePictureButton.TextAlign = System.Drawing.ContentAlignment.BottomCenter;
             this.TakePictureButton.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
             this.TakePictureButton.UseVisualStyleBackColor = true;
-            this.TakePictureButton.Click += new System.EventHandler(this.button1_Click);
+            this.TakePictureButton.Click += new System.EventHandler(this.TakePictureButton_Click);
             // 
             // RotateLeftButton
             // 
@@ -565,8 +565,8 @@ namespace PelriTix.PositionSense
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Take Photos";
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+            this.Load += new System.EventHandler(this.TakePhotosForm_Load);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.TakePhotosForm_FormClosed);
             this.videoPanel.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
