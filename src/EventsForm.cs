@@ -70,8 +70,7 @@ namespace PelriTix.PositionSense
             LatestFrameReport latestReport = new LatestFrameReport();
 
             latestReport.Frame = report.frame;
-            // Bit 0 of flags marks a profile update.
-            latestReport.ProfileUpdated = ((report.flags & 1) != 0);
+            latestReport.ProfileUpdated = ((report.flags & (int)FrameReportFlags.ProfileChanged) != 0);
 
             uint latencyUs = report.latencyMicroseconds;
 
