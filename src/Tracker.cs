@@ -326,7 +326,7 @@ namespace PelriTix.PositionSense
                                                 cameras.Add(new TrackerCameraId(deviceName, 
                                                     size,
                                                     Math.Sign(videoInfo.bmiHeader.biHeight),
-                                                    (int)((10000000 / vscCaps.MinFrameInterval)),
+                                                    (int)(10000000 / vscCaps.MinFrameInterval),
                                                     devicePath));
                                         }
                                         if (mt != null)
@@ -394,7 +394,7 @@ namespace PelriTix.PositionSense
             // set.
             int guidSize = Marshal.SizeOf(typeof(Guid));
             IKsPropertySet ksPropSet = null;
-            IntPtr pCatGuidBackup = Marshal.AllocCoTaskMem(guidSize);
+            IntPtr pCategoryGuid = Marshal.AllocCoTaskMem(guidSize);
 
             try
             {
@@ -423,10 +423,10 @@ namespace PelriTix.PositionSense
                             int cbReturned;
                             
                             if (ksPropSet != null && HR.Succeeded(ksPropSet.Get(
-                                Ids.AMPROPSETID_Pin, 0, IntPtr.Zero, 0, pCatGuidBackup,
+                                Ids.AMPROPSETID_Pin, 0, IntPtr.Zero, 0, pCategoryGuid,
                                 guidSize, out cbReturned)))
                             {
-                                tempGuid = (Guid)Marshal.PtrToStructure(pCatGuidBackup, typeof(Guid));
+                                tempGuid = (Guid)Marshal.PtrToStructure(pCategoryGuid, typeof(Guid));
                                 if (tempGuid == category)
                                 {
                                     pin = pinTmp[0];
@@ -463,10 +463,10 @@ namespace PelriTix.PositionSense
                     DsHelp.ReleaseComObject(pinTmp[0]);
                     pinTmp[0] = null;
                 }
-                if (pCatGuidBackup != IntPtr.Zero)
+                if (pCategoryGuid != IntPtr.Zero)
                 {
-                    Marshal.FreeCoTaskMem(pCatGuidBackup);
-                    pCatGuidBackup = IntPtr.Zero;
+                    Marshal.FreeCoTaskMem(pCategoryGuid);
+                    pCategoryGuid = IntPtr.Zero;
                 }
             }
             return pin;
@@ -732,7 +732,7 @@ namespace PelriTix.PositionSense
                 rotateFilter.Init(rotationAngle);
                 _filterGraph.AddFilter((IBaseFilter)rotateFilter, "Rotator");
                 // A nonzero angle swaps width and height for Grab and for host sizing.
-                _rotated = !(rotationAngle == 0);
+                _rotated = rotationAngle != 0;
 
                 _grabberFilter = (ISampleGrabber)(new SampleGrabber());
                 _filterGraph.AddFilter((IBaseFilter)_grabberFilter, "Grabber");
@@ -939,7 +939,7 @@ namespace PelriTix.PositionSense
             // Without a grabber, which only CaptureForGrab creates, nothing is saved.
             if (_grabberFilter != null)
             {
-                int rowwidth, height, stride, cbuffer, pbytes;
+                int rowwidth, height, stride, cbuffer;
                 if (_rotated)
                     rowwidth = CameraId.FrameSize.Height;
                 else
@@ -1284,7 +1284,7 @@ namespace PelriTix.PositionSense
                     // try to allocate space for the image to play in
                     _hostPositionScale = Math.Min((double)windowWidth / (double)imageSize.Width,
                         (double)windowHeight / (double)imageSize.Height);
-                    // Continuing the example, 2.03 floors to 2. Below 1 the fractional scale is
+                    // A scale of 2.03 floors to 2. Below 1 the fractional scale is
                     // kept, so the image can shrink to any size.
                     if (_hostPositionScale > 1) // only scale up in integral chunks
                         _hostPositionScale = Math.Floor(_hostPositionScale);
@@ -1703,21 +1703,21 @@ namespace PelriTix.PositionSense
             // process messages until the end
             while (_filterGraph != null)
             {
-                int evtResult = 0;
+                int eventCode = 0;
                 IntPtr evtParam1, evtParam2;
                 // The 100 ms timeout lets the loop recheck _filterGraph so Close can end the
                 // thread.
-                int theMsg = mediaEvent.GetEvent(out evtResult, out evtParam1, out evtParam2, 100);
-                if (HR.Succeeded(theMsg))
+                int hr = mediaEvent.GetEvent(out eventCode, out evtParam1, out evtParam2, 100);
+                if (HR.Succeeded(hr))
                 {
-                    switch (evtResult)
+                    switch (eventCode)
                     {
                         case (int)DsEvCode.Complete:
                             _eventsForm.NotifyComplete();
                             break;
                     }
                     // Event parameters are freed after every event received, handled or not.
-                    mediaEvent.FreeEventParams(evtResult, evtParam1, evtParam2);
+                    mediaEvent.FreeEventParams(eventCode, evtParam1, evtParam2);
                 }
             }
         }
