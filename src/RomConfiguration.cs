@@ -16,7 +16,7 @@ namespace PelriTix.PositionSense
     #region Configuration serialization
     public static string Save(RomConfiguration cfg)
     {
-      string xmlConfig = string.Empty;
+      string config = string.Empty;
 
       using (MemoryStream stream = new MemoryStream())
       {
@@ -26,10 +26,10 @@ namespace PelriTix.PositionSense
         fmt.Serialize(stream, cfg);
 
         // Only the bytes written are encoded, since GetBuffer can return a larger backing array.
-        xmlConfig = System.Convert.ToBase64String(stream.GetBuffer(), 0, (int)stream.Position);
+        config = System.Convert.ToBase64String(stream.GetBuffer(), 0, (int)stream.Position);
       }
 
-      return (xmlConfig);
+      return (config);
     }
 
     /// <summary>
