@@ -31,7 +31,7 @@ namespace PelriTix.PositionSense
         /// </summary>
         public bool Show(IntPtr ownerWindow)
         {
-            using (var form = new MForm(PelriTix.PositionSense.Strings.Load(StringsFilename)))
+            using (var form = new MForm(Strings.Load(StringsFilename)))
             {
                 form.App = this;
                 return System.Windows.Forms.DialogResult.OK == form.ShowDialog(new Win32Window(ownerWindow));

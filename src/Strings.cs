@@ -35,7 +35,7 @@ namespace PelriTix.PositionSense
             var all = typeof(StringId).GetFields();
             // The array size comes from the largest StringId value, so ids may have gaps;
             // non-literal fields count as zero here.
-            var max = all.Max(n => (n.IsLiteral ? (int)n.GetRawConstantValue() : default(int)));
+            var max = all.Max(n => (n.IsLiteral ? (int)n.GetRawConstantValue() : 0));
 
             string[] strings = new string[max + 1];
             string[] symbols = new string[max + 1];

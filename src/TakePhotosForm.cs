@@ -78,7 +78,7 @@ namespace PelriTix.PositionSense
             // preview; PostLoad does the matching resume.
             _SuspendTracker();
 
-            PelriTix.PositionSense.DirectShow.Win32.RECT r = new PelriTix.PositionSense.DirectShow.Win32.RECT();
+            RECT r = new RECT();
             r.left = 0;
             r.top = 0;
             r.right = videoPanel.Width;

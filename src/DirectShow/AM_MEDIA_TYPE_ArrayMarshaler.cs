@@ -60,8 +60,7 @@ namespace PelriTix.PositionSense.DirectShow
 
 		public int GetNativeDataSize()
 		{
-			int iRet = (this._obj as AM_MEDIA_TYPE[]).Length * IntPtr.Size;
-			return iRet;
+			return (this._obj as AM_MEDIA_TYPE[]).Length * IntPtr.Size;
 		}
 
 		public void CleanUpNativeData(IntPtr pNativeData)
