@@ -40,9 +40,6 @@ namespace PelriTix.PositionSense
             string[] strings = new string[max + 1];
             string[] symbols = new string[max + 1];
 
-            TextAttribute ta;
-            int i;
-
             // An id without a TextAttribute keeps a null default, which the indexer returns as an
             // empty string.
             foreach (var k in all)
@@ -50,11 +47,10 @@ namespace PelriTix.PositionSense
                 if (k.IsLiteral)
                 {
                     var vs = k.GetCustomAttributes(typeof(TextAttribute), false);
-                    i = (int)k.GetRawConstantValue();
+                    int i = (int)k.GetRawConstantValue();
                     if (vs.Length > 0)
                     {
-                        ta = (TextAttribute)vs[0];
-                        strings[i] = ta.Text;
+                        strings[i] = ((TextAttribute)vs[0]).Text;
                     }
                     // Symbols maps each id to its field name, so a saved Symbols file lists one
                     // name per line in id order.
