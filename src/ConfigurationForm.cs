@@ -337,7 +337,7 @@ namespace PelriTix.PositionSense
                     }
                     detectionText.AppendFormat(
                         "{0}°  ",
-                        (int)Math.Round(Math.Atan2((double)(a.Y - b.Y), (double)(a.X - b.X)) * 180.0 / Math.PI, MidpointRounding.AwayFromZero));
+                        (int)Math.Round(Math.Atan2(a.Y - b.Y, a.X - b.X) * 180.0 / Math.PI, MidpointRounding.AwayFromZero));
                 }
                 detectionsLabel.Text = detectionText.ToString();
 

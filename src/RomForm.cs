@@ -332,7 +332,7 @@ namespace PelriTix.PositionSense
                 {
                     Point a = ends[i].X < ends[i + 1].X ? ends[i + 1] : ends[i];
                     Point b = ends[i].X < ends[i + 1].X ? ends[i] : ends[i + 1];
-                    int angle = (int)Math.Round(Math.Atan2((double)(a.Y - b.Y), (double)(a.X - b.X)) * 180.0 / Math.PI, MidpointRounding.AwayFromZero);
+                    int angle = (int)Math.Round(Math.Atan2(a.Y - b.Y, a.X - b.X) * 180.0 / Math.PI, MidpointRounding.AwayFromZero);
                     if (largest == null || angle * direction > largest.Value * direction)
                         largest = angle;
                 }
