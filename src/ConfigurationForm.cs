@@ -43,7 +43,7 @@ namespace PelriTix.PositionSense
             // A null strings container falls back to the defaults.
             _strings = strings != null ? strings : Strings.Default;
             _detectionMode = mode;
-            // Modes other than Dot and Line leave the instruction strings empty.
+            // Modes other than Dots and Line leave the instruction strings empty.
             if (_detectionMode == TrackerMode.Dots)
             {
                 _noProfileString = _strings[StringId.CF_Instruction_NoProfile];
